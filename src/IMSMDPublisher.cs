@@ -11,7 +11,6 @@ using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geoprocessing;
 using ESRI.ArcGIS.Geodatabase;
-using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.GISClient;
 
 using ESRI.ArcGIS.GpMetadataFunctions.MDPublisher;

@@ -6,7 +6,6 @@ using System.Resources;
 using ESRI.ArcGIS.Geoprocessing;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.esriSystem;
-using ESRI.ArcGIS.Output;
 using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.Carto;
 using System.Diagnostics;

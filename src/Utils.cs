@@ -6,8 +6,6 @@ using ESRI.ArcGIS.Geoprocessing;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.Carto;
-using ESRI.ArcGIS.Output;
-using ESRI.ArcGIS.Geometry;
 
 using System.Resources;
 using System.Reflection;
@@ -276,6 +274,45 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 				INSTALL_DIR = runtime.Path;
 			}
 			return INSTALL_DIR;
+		}
+
+		public const string EmptyString = "";
+
+		private static XmlDocument xsltLocationDoc;
+		private static XmlDocument resourceOverrideDoc;
+		private static XmlDocument esriMetadataStringDoc;
+
+		/// <summary>
+		/// The folder of the library's own data files: the lookup paths, the resource override
+		/// strings and the metadata string table.
+		/// </summary>
+		public static string GetResourcesInstalldir()
+		{
+			// CodeBase is where the library was loaded from, even when the loader runs a shadow copy.
+			return Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), "Data");
+		}
+
+		private static XmlDocument LoadResourceDoc(string name)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.XmlResolver = null;
+			doc.Load(Path.Combine(GetResourcesInstalldir(), name));
+			return doc;
+		}
+
+		public static XmlDocument XsltLocationDoc
+		{
+			get { return xsltLocationDoc ?? (xsltLocationDoc = LoadResourceDoc("XSLTransformationLocations.xml")); }
+		}
+
+		public static XmlDocument ResourceOverrideDoc
+		{
+			get { return resourceOverrideDoc ?? (resourceOverrideDoc = LoadResourceDoc("XsltResources.xml")); }
+		}
+
+		public static XmlDocument EsriMetadataStringDoc
+		{
+			get { return esriMetadataStringDoc ?? (esriMetadataStringDoc = LoadResourceDoc("MetadataStrings.xml")); }
 		}
 
 		public static IMetadata GetMetadataFromName(IName name)

@@ -171,6 +171,8 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
                 styleSheet = XsltExtFunctions.LocateXsltStyleSheet(styleSheet, baseUri, null);
                 xsltUriString = styleSheet;
 
+                /// The iterator has not started: move to the first node before reading it.
+                xv.MoveNext();
                 srcReader = xv.Current.ReadSubtree();
 
                 /// Load the style sheet.
@@ -398,8 +400,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             string resString = Utils.EmptyString;
             foreach (XmlNode resourceNode in resourceNodeList)
             {
-                string matcherId = "^" + id + "$";
-                resString = (resourceNode as XmlElement).GetAttribute(matcherId);
+                resString = (resourceNode as XmlElement).GetAttribute(id);
                 if (resString != null && resString.Length > 0)
                 {
                     return resString;

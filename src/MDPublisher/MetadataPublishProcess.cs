@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Collections;
-using MetadataTranslator;
 using System.Web;
 
 using ESRI.ArcGIS.esriSystem;
