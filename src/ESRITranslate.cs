@@ -240,13 +240,14 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			if (translation.XsltOnly)
 			{
 				// Use XSLT to do the transformation
+				System.IO.TextWriter outWriter = null;
 				try
 				{
 					string xsltFilename = translation.ExtractUrl(translation.XSLT);
 					System.Xml.Xsl.XslCompiledTransform xslt = new System.Xml.Xsl.XslCompiledTransform();
 					xslt.Load(xsltFilename);
 					System.IO.FileStream outStream = new System.IO.FileStream(outputFileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-					System.IO.TextWriter outWriter = new System.IO.StreamWriter(outStream, System.Text.Encoding.UTF8);
+					outWriter = new System.IO.StreamWriter(outStream, System.Text.Encoding.UTF8);
 					System.Xml.XmlTextWriter outXmlWriter = new System.Xml.XmlTextWriter(outWriter);
 					outXmlWriter.Indentation = 2;
 					outXmlWriter.Formatting = System.Xml.Formatting.Indented;
@@ -265,6 +266,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 					gpMessage.Description = e.Message;
 					gpMessage.Type = esriGPMessageType.esriGPMessageTypeError;
 					messages.Add(gpMessage);
+					CleanStreams(outWriter);
 				}
 			}
 			else
@@ -464,6 +466,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 				ESRI.ArcGIS.MetadataTranslator.Template.TemplateUrl templ = new ESRI.ArcGIS.MetadataTranslator.Template.TemplateUrl(Utils.GetWorkingPath(translatorFilename), templateUri);
 				ESRI.ArcGIS.MetadataTranslator.Template.GeneratorObserverLog genObserver = new ESRI.ArcGIS.MetadataTranslator.Template.GeneratorObserverLog(logger, TranslatorStopOnErrors.Any == translation.StopOnErrors);
 				GeneratorMessages gMessages = new GeneratorMessages(genObserver, messages, (TranslatorStopOnErrors.Any == translation.StopOnErrors));
+				System.IO.TextWriter outWriter = null;
 				try
 				{
 					// With no output name the result still goes to a new temp file rather than
@@ -473,7 +476,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 						outputFileName = System.IO.Path.GetTempFileName();
 					}
 					System.IO.FileStream outStream = new System.IO.FileStream(outputFileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-					System.IO.TextWriter outWriter = new System.IO.StreamWriter(outStream, System.Text.Encoding.UTF8);
+					outWriter = new System.IO.StreamWriter(outStream, System.Text.Encoding.UTF8);
 					ESRI.ArcGIS.MetadataTranslator.Template.Generator gen = new ESRI.ArcGIS.MetadataTranslator.Template.Generator(
 						new System.Xml.XmlTextWriter(outWriter)
 						{
@@ -515,8 +518,9 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 				}
 				finally
 				{
-					// Closes the log on every path through generation, including success and the
-					// error returns above.
+					// Closes the log and the output on every path through generation, including success
+					// and the error returns above.
+					CleanStreams(outWriter);
 					CleanStreams(assertionWriter);
 				}
 			}

@@ -256,8 +256,8 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 
 		public void Execute(IArray paramvalues, ITrackCancel trackcancel, IGPEnvironmentManager envMgr, IGPMessages messages)
 		{
-			// Any exception from the run, including the ExitCode read after a timeout, becomes a
-			// single error message instead of propagating to the geoprocessing framework.
+			// Any exception from the run becomes a single error message instead of propagating to
+			// the geoprocessing framework.
 			try 
 			{
 				this.PrivateExecute(paramvalues, trackcancel, envMgr, messages);
@@ -425,16 +425,16 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 				return;
 			}
      
-			// Waits at most 5000 ms and does not kill mp.exe on timeout. If the process is still
-			// running, reading ExitCode below throws, and Execute reports that exception's message
-			// as the error.
-			convProcess.WaitForExit(5000);
+			// Waits until mp.exe has finished, so its output and exit code are complete.
+			convProcess.WaitForExit();
 
 			if (!isErrSet) 
 			{
 				// Dump out error messages
 				StreamReader strm = new  StreamReader(errFile);
 				string errStr = strm.ReadToEnd();
+				strm.Close();
+				File.Delete(errFile);
 				IGPMessage errMsg = new GPMessageClass();
 				errMsg.Description = errStr;
 				errMsg.Type = esriGPMessageType.esriGPMessageTypeWarning;
@@ -442,6 +442,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			}
 
 			int exitCode = convProcess.ExitCode;
+			convProcess.Close();
   
 			// A nonzero exit code is reported as an error. The parser's own messages appear only
 			// as the warning above, and only when the temp error file was used.

@@ -607,12 +607,11 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 										transform.Load(xsl);
 
 										TextWriter tw = new StreamWriter(tempFileName);
-										XmlWriter writer = new XmlTextWriter(tw);
-										// The transform result is written instead of the raw XML;
-										// the writer is not closed if the transform throws, which
-										// leaves the temp file locked.
-										transform.Transform(sourceDoc, new System.Xml.Xsl.XsltArgumentList(), writer);
-										writer.Close();
+										// The transform result is written instead of the raw XML.
+										using (XmlWriter writer = new XmlTextWriter(tw))
+										{
+											transform.Transform(sourceDoc, new System.Xml.Xsl.XsltArgumentList(), writer);
+										}
 
 									}
 									else
@@ -637,7 +636,8 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 								IGPMessage msg = new GPMessageClass();
 								msg.Description = e.Message + "\n" + (e.InnerException != null ? e.InnerException.Message : "");
 								msg.Type = esriGPMessageType.esriGPMessageTypeError;
-								pValidateMsgs.Add(msg);
+								if (pValidateMsgs != null)
+									pValidateMsgs.Add(msg);
 								return null;
 							}
 						}
@@ -720,7 +720,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			string base64 = null;
 
 			// Open file
-			FileStream fileStream = new FileStream(filename, FileMode.Open);
+			FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
 			MemoryStream memoryStream = new MemoryStream();
 			byte[] buffer = new byte[512];
 			int byteCount = -1;

@@ -216,7 +216,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
                 XsltSettings settings = new XsltSettings(true, true);
                 xfrm.Load(xsltFile, settings, new XmlUrlResolver());
             }
-            catch (XmlException xmlEx)
+            catch (Exception xmlEx)
             {
                 IGPMessage gpMessage = new GPMessageClass();
                 gpMessage.Description = string.Format(Utils.GetResString("IDS_XSLT_LOAD"), xsltFile, xmlEx.Message);

@@ -31,7 +31,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             }
 
             /// Use the abosolute URI, it it is resolvable.
-            String absFileName = inpUri.AbsolutePath;
+            String absFileName = inpUri.LocalPath;
             if (File.Exists(absFileName))
             {
                 return absFileName;
@@ -43,7 +43,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
                 Uri bssUri = new Uri(bUri, baseStylesheetName);
 
                 inpUri = new Uri(bssUri, inputUrl);
-                absFileName = inpUri.AbsolutePath;
+                absFileName = inpUri.LocalPath;
 
                 if (File.Exists(absFileName))
                 {
@@ -177,7 +177,8 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 
                 /// Load the style sheet.
                 XslCompiledTransform xfrm = new XslCompiledTransform();
-                XsltSettings settings = new XsltSettings(true, true);
+                /// A stylesheet from a remote URI may use neither document() nor script.
+                XsltSettings settings = File.Exists(styleSheet) ? new XsltSettings(true, true) : XsltSettings.Default;
 
                 xsltReader = XmlReader.Create(styleSheet);
                 xfrm.Load(xsltReader, settings, new XmlUrlResolver());
@@ -417,9 +418,8 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
         public static void SubstituteXsltResourceStrings(XmlDocument xsltResultDoc)
         {
             /// The substitution occurs through an xpath 
-            XmlNodeReader rdr = new XmlNodeReader(xsltResultDoc);
-            XPathDocument resultDoc = new XPathDocument(rdr);
-            XPathNavigator nav = resultDoc.CreateNavigator();
+            /// The text nodes are selected from the document they are replaced in, so that the indices match.
+            XPathNavigator nav = xsltResultDoc.CreateNavigator();
             XPathNodeIterator nodeIter = nav.Select(@"//text()");
             List<string> replacements = new List<string>();
             List<int> nodeIndexList = new List<int>();

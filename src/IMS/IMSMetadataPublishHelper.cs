@@ -124,7 +124,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions.IMS
 			}
 			// parse response - get error or url
 			int start = ret.IndexOf("<METADATA_ACTION>");
-			if ( 0 <= start )
+			if ( 0 <= start && 0 <= ret.IndexOf("</METADATA_ACTION>") )
 			{	// means that our request was "OK" 
 				// 17 is the length of "<METADATA_ACTION>", so start points at the action text.
 				start = start + 17; // go to the end of "<METADATA_ACTION>";
@@ -147,7 +147,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions.IMS
 			}
 			// look for errors
 			start = ret.IndexOf("<ERROR>");
-			if (0 <= start)
+			if (0 <= start && 0 <= ret.IndexOf("</ERROR>"))
 			{
 				// 7 is the length of "<ERROR>".
 				start = start + 7; // go to the end of "<ERROR>";

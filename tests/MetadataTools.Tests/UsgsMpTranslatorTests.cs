@@ -35,6 +35,29 @@ namespace MetadataTools.Tests
 		}
 
 		[Fact]
+		public void SlowParserIsWaitedFor()
+		{
+			string dir = ToolRun.TempDir();
+			string source = ToolRun.Write(dir, "roads.xml", Metadata);
+			string install = ToolRun.TempDir() + Path.DirectorySeparatorChar;
+			Directory.CreateDirectory(install + "bin");
+			string parser = ToolRun.Write(install + "bin", "mp.exe", "#!/bin/sh\nsleep 6\nexec mono '" + ToolRun.InstallDir() + "bin/mp.exe' \"$@\"\n");
+			System.Diagnostics.Process.Start("chmod", "+x " + parser).WaitForExit();
+			string kept = Utils.INSTALL_DIR;
+			try
+			{
+				Utils.INSTALL_DIR = install;
+				GPMessagesClass messages = ToolRun.Run("USGSMPTranslator", source);
+				Assert.Equal("", ToolRun.Errors(messages));
+				Assert.Contains("Roads of Elm County", File.ReadAllText(Path.Combine(dir, "roads_usgsmptranslate.xml")));
+			}
+			finally
+			{
+				Utils.INSTALL_DIR = kept;
+			}
+		}
+
+		[Fact]
 		public void ValidateNamesTheOutputByConversionAndNoneDisablesIt()
 		{
 			string dir = ToolRun.TempDir();

@@ -37,7 +37,7 @@ namespace MetadataTools.Tests
 		}
 
 		[Fact]
-		public void MissingStylesheetIsReported()
+		public void MissingOrInvalidStylesheetIsReported()
 		{
 			string dir = ToolRun.TempDir();
 			string source = ToolRun.Write(dir, "roads.xml", Metadata);
@@ -46,6 +46,13 @@ namespace MetadataTools.Tests
 			GPMessagesClass messages = ToolRun.Run("XSLTransform", source, xslt, Path.Combine(dir, "out.xml"));
 
 			Assert.Equal(string.Format(Utils.GetResString("IDS_XSLT_NOT_FOUND"), xslt) + "\n", ToolRun.Errors(messages));
+			Assert.False(File.Exists(Path.Combine(dir, "out.xml")));
+
+			xslt = ToolRun.Write(dir, "invalid.xsl", "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+				"<xsl:template match='/'><xsl:unknown/></xsl:template></xsl:stylesheet>");
+			messages = ToolRun.Run("XSLTransform", source, xslt, Path.Combine(dir, "out.xml"));
+
+			Assert.StartsWith(string.Format(Utils.GetResString("IDS_XSLT_LOAD"), xslt, ""), ToolRun.Errors(messages));
 			Assert.False(File.Exists(Path.Combine(dir, "out.xml")));
 		}
 
@@ -97,12 +104,30 @@ namespace MetadataTools.Tests
 			XsltExtFunctions.SubstituteXsltResourceStrings(doc);
 			Assert.Equal("Abstract", doc.SelectSingleNode("/r/a").InnerText);
 			Assert.Equal("&lt;plain&gt;", doc.SelectSingleNode("/r/b").InnerText);
+
+			doc = new XmlDocument();
+			doc.PreserveWhitespace = true;
+			doc.LoadXml("<r>\n <a>x</a>\n <b>&amp;lt;esri:Abstract&amp;gt;</b></r>");
+			XsltExtFunctions.SubstituteXsltResourceStrings(doc);
+			Assert.Equal("x", doc.SelectSingleNode("/r/a").InnerText);
+			Assert.Equal("Abstract", doc.SelectSingleNode("/r/b").InnerText);
 		}
 
 		[Fact]
-		public void StylesheetIsFoundThroughTheLookupPath()
+		public void StylesheetIsFoundBesideTheBaseUriAndThroughTheLookupPath()
 		{
 			string dir = ToolRun.TempDir();
+			string styles = Path.Combine(dir, "my styles");
+			Directory.CreateDirectory(styles);
+			ToolRun.Write(styles, "title.xsl", "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+				"<xsl:template match='/'><t><xsl:value-of select='idinfo/title'/></t></xsl:template></xsl:stylesheet>");
+			string beside = ToolRun.Write(styles, "outer.xsl",
+				"<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:esri='http://www.esri.com/metadata/'>" +
+				"<xsl:template match='/'><outer><xsl:copy-of select=\"esri:TranslateXmlFromStyleSheet(metadata/idinfo, 'title.xsl', '" +
+				new System.Uri(Path.Combine(styles, "outer.xsl")).AbsoluteUri + "')\"/></outer></xsl:template></xsl:stylesheet>");
+			Assert.Equal("", ToolRun.Errors(ToolRun.Run("XSLTransform", ToolRun.Write(dir, "beside.xml", Metadata), beside, Path.Combine(dir, "beside-out.xml"))));
+			Assert.Contains("<t>roads of the county</t>", File.ReadAllText(Path.Combine(dir, "beside-out.xml")));
+
 			string lookup = Path.Combine(Utils.GetResourcesInstalldir(), "Stylesheets");
 			Directory.CreateDirectory(lookup);
 			ToolRun.Write(lookup, "title.xsl", "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
