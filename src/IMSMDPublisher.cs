@@ -422,8 +422,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			get
 			{
 				MetadataToolsFactory factory = new MetadataToolsFactory();
-				// The argument picks this tool's entry in the factory's list of function names.
-				return (IName)factory.CreateGPFunctionNames(3);
+				return (IName)factory.CreateGPFunctionNames((int)enumMetadataUtility.utilAIMSPublish);
 			}
 		}
 		public bool IsLicensed()

@@ -269,9 +269,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             get
             {
                 ESRI.ArcGIS.GpMetadataFunctions.MetadataToolsFactory fact = new ESRI.ArcGIS.GpMetadataFunctions.MetadataToolsFactory();
-                // The 4 selects this tool's entry in the factory's function name list and has to
-                // stay in step with MetadataToolsFactory.
-                ESRI.ArcGIS.esriSystem.IName mdIName = (ESRI.ArcGIS.esriSystem.IName)fact.CreateGPFunctionNames(4);
+                ESRI.ArcGIS.esriSystem.IName mdIName = (ESRI.ArcGIS.esriSystem.IName)fact.CreateGPFunctionNames((int)enumMetadataUtility.utilImportMetadata);
                  return mdIName;
             }
         }

@@ -478,7 +478,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 				MetadataToolsFactory factory = new MetadataToolsFactory();				
 				IName name = (IName) factory.CreateGPFunctionNames(PrepFunctionName.MetadataPreparationTranslator);
 
-				return (IName)name;
+				return name;
 			}
 		}
 

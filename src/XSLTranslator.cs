@@ -296,9 +296,9 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             get
             {
                 MetadataToolsFactory metFactory = new MetadataToolsFactory();
-                IName functionName = (IName)metFactory.CreateGPFunctionNames(2);
+                IName functionName = (IName)metFactory.CreateGPFunctionNames((int)enumMetadataUtility.utilXSLTransform);
 
-                return (IName)functionName;
+                return functionName;
             }
         }
         #endregion
