@@ -330,15 +330,15 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 					}
 				}
 
-				System.IO.TextWriter assertionWriter = null;
+				System.IO.TextWriter logWriter = null;
 				// Log target precedence: the tool parameter if not empty, then the configuration's
 				// log file, then a new temp file. The file is opened for append, so runs
 				// accumulate in it.
 				logFileName = logFileName != null && 0 < logFileName.Length ? logFileName : translation.LogFile != null ? translation.LogFile : System.IO.Path.GetTempFileName();
 				System.IO.FileStream logStream = new System.IO.FileStream(logFileName, System.IO.FileMode.Append, System.IO.FileAccess.Write);
-				assertionWriter = new System.IO.StreamWriter(logStream);
+				logWriter = new System.IO.StreamWriter(logStream);
 				// Set the log stream target to the new stream.
-				ESRI.ArcGIS.MetadataTranslator.LogFactory.ConfigureAppender(assertionWriter);
+				ESRI.ArcGIS.MetadataTranslator.LogFactory.ConfigureAppender(logWriter);
 
 				// Configure the Logger
 				ESRI.ArcGIS.MetadataTranslator.ILog logger = ESRI.ArcGIS.MetadataTranslator.LogFactory.CreateLog("ESRITranslator");
@@ -367,10 +367,10 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 
 				// Import our metadata into the model (uses the appropriate asertion reader.)
 				ESRI.ArcGIS.MetadataTranslator.IO.AssertionErrorHandlerLog errorHandler = new ESRI.ArcGIS.MetadataTranslator.IO.AssertionErrorHandlerLog(logger, false);
-				ESRI.ArcGIS.MetadataTranslator.IO.AssertionReaderErrors errorkeepr = new ESRI.ArcGIS.MetadataTranslator.IO.AssertionReaderErrors(false);
-				// The tee sends each assertion error both to the log and to errorkeepr, whose
+				ESRI.ArcGIS.MetadataTranslator.IO.AssertionReaderErrors errorKeeper = new ESRI.ArcGIS.MetadataTranslator.IO.AssertionReaderErrors(false);
+				// The tee sends each assertion error both to the log and to errorKeeper, whose
 				// HasErrors ends the run after the transformed assertions are read.
-				ESRI.ArcGIS.MetadataTranslator.IO.AssertionErrorHandlerTee tee = new ESRI.ArcGIS.MetadataTranslator.IO.AssertionErrorHandlerTee(errorHandler, errorkeepr);
+				ESRI.ArcGIS.MetadataTranslator.IO.AssertionErrorHandlerTee tee = new ESRI.ArcGIS.MetadataTranslator.IO.AssertionErrorHandlerTee(errorHandler, errorKeeper);
 				try
 				{
 					// Doing the import into the model (uses the appropriate asertion reader.)
@@ -384,7 +384,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 					messages.Add(gpMessage);
 					// Each early return from here on must dispose the log writer, or the appended
 					// log is left open and may not be flushed.
-					CleanStreams(assertionWriter);
+					CleanStreams(logWriter);
 					return;
 				}
 
@@ -410,17 +410,17 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 						pm.Description = String.Format(Utils.GetResString("IDS_MODEL_CREATE_ERROR"), e.Message);
 						pm.Type = esriGPMessageType.esriGPMessageTypeError;
 						messages.Add(pm);
-						CleanStreams(assertionWriter);
+						CleanStreams(logWriter);
 						return;
 					}
 
-					if (errorkeepr.HasErrors)
+					if (errorKeeper.HasErrors)
 					{
 						IGPMessage pm = new ESRI.ArcGIS.Geodatabase.GPMessageClass();
 						pm.Description = String.Format(Utils.GetResString("IDS_MODEL_CREATE_ERROR"), "");
 						pm.Type = esriGPMessageType.esriGPMessageTypeError;
 						messages.Add(pm);
-						CleanStreams(assertionWriter);
+						CleanStreams(logWriter);
 						return;
 					}
 				}
@@ -445,7 +445,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 						pm.Description = String.Format(Utils.GetResString("IDS_MODEL_CREATE_ERROR"), e.Message);
 						pm.Type = esriGPMessageType.esriGPMessageTypeError;
 						messages.Add(pm);
-						CleanStreams(assertionWriter);
+						CleanStreams(logWriter);
 						return;
 					}
 					if (valErrors.HasError)
@@ -456,7 +456,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 							pm.Description = String.Format(Utils.GetResString("IDS_VALIDATION_FAILED"));
 							pm.Type = esriGPMessageType.esriGPMessageTypeError;
 							messages.Add(pm);
-							CleanStreams(assertionWriter);
+							CleanStreams(logWriter);
 							return;
 						}
 					}
@@ -521,7 +521,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 					// Closes the log and the output on every path through generation, including success
 					// and the error returns above.
 					CleanStreams(outWriter);
-					CleanStreams(assertionWriter);
+					CleanStreams(logWriter);
 				}
 			}
 		}
@@ -541,7 +541,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			// The digest is taken before the null check; with no base64 text, no predicate is
 			// added.
 			string text = Utils.ExtractBase64FromTextFile(filename);
-			string md5 = Utils.ExractMD5DigestFromFile(filename);
+			string md5 = Utils.ExtractMD5DigestFromFile(filename);
 			if (text == null)
 				return;
 			ESRI.ArcGIS.MetadataTranslator.TypeDef pred = new ESRI.ArcGIS.MetadataTranslator.TypeDef("http://www.esri.com/metadata/translator/ctrl/", "base64sourcemetadata");

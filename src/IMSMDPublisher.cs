@@ -256,7 +256,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 				inSource = null, publisherSource = null;
 			IGPValue gpValue;
 			IGPParameter pValue;
-			IGPValue gpOutput = null;
+			IGPValue inputValue = null;
 
 			// Optional parameters may unpack to null; the matching string then stays null and is
 			// passed on as is.
@@ -282,8 +282,8 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			pValue = ((IGPParameter)paramvalues.get_Element(PARAM_NAME_INPUT_INDEX));
 			gpValue = gpUtilities.UnpackGPValue(pValue);
 			// The unpacked input value is kept as-is for the extractor, alongside its text path.
-			gpOutput = gpValue;
-			if(gpOutput!=null) // test this first in case later execute needs...
+			inputValue = gpValue;
+			if(inputValue!=null) // test this first in case later execute needs...
 				inSource = gpValue==null?null:gpValue.GetAsText();
 
 			pValue = ((IGPParameter)paramvalues.get_Element(PARAM_NAME_PUBLISHER_INDEX));
@@ -323,7 +323,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			// The extractor gets both the raw input value and its name object, so a publisher can
 			// accept either form.
 			IName name = this.gpUtilities.GetNameObjectFromLocation(inSource);
-			object[] extractor = {gpOutput, name};
+			object[] extractor = {inputValue, name};
 			// When no publisher accepts the input, the run ends with an error before anything is
 			// sent.
 			if (!mdPublisher.CanExtract(extractor))

@@ -182,7 +182,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             inputParam = (IGPParameter2)paramvalues.get_Element(PARAM_NAME_TARGET_INDEX);
             // The target parameter is kept here because inputParam is reused, and its value is
             // needed later for the item info update.
-            IGPParameter2 opinputParam = inputParam;
+            IGPParameter2 targetParam = inputParam;
             IMetadata outParam = Utils.GetMetadataFromParameter(inputParam, message);
             if (errorMsg.IsError())
             {
@@ -198,9 +198,9 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
                 return;
             }
 
-            IXmlPropertySet2 outProp1 = inputMetadata.Metadata as IXmlPropertySet2;
+            IXmlPropertySet2 inputProp = inputMetadata.Metadata as IXmlPropertySet2;
 
-            if (outProp1 == null)
+            if (inputProp == null)
             {
                 IGPMessage outNullMsg = new GPMessageClass();
                 outNullMsg.Description = "Input property set was null!";
@@ -211,7 +211,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 
             // The whole document is read from the root path; an empty result stops the tool before
             // the target is overwritten.
-            string inputMetadataXML = outProp1.GetXml("/");
+            string inputMetadataXML = inputProp.GetXml("/");
             if (inputMetadataXML == null || inputMetadataXML.Length == 0)
             {
                 IGPMessage noMD = new GPMessageClass();
@@ -241,7 +241,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             /* Update the PiT symbology */
             try
             {              
-                IGPValue gpVar = opinputParam.Value;
+                IGPValue gpVar = targetParam.Value;
 
                 // Use reflection to work around runtime dependency of GPItemInfoHelper.dll
                 Type cartoItemInfoHelperType = System.Type.GetTypeFromProgID("esriSearch.GPItemInfoHelper");

@@ -241,15 +241,15 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			conversionVal = paramval.GetAsText();
 
 			// Disable output parameter if we don't translate.
-			conversionParam = (IGPParameterEdit)paramvalues.get_Element(PARAM_NAME_OUTPUT_INDEX);
+			IGPParameterEdit outputParam = (IGPParameterEdit)paramvalues.get_Element(PARAM_NAME_OUTPUT_INDEX);
 			// NONE produces no translated file, so the output field is disabled.
 			if (MPConversion_NONE.Equals(conversionVal)) 
 			{
-				conversionParam.Enabled = false;
+				outputParam.Enabled = false;
 			}
 			else 
 			{
-				conversionParam.Enabled = true;
+				outputParam.Enabled = true;
 			}
 			return messages;
 		}
@@ -336,18 +336,18 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			}
 			// installDir is expected to end with a path separator, since bin\mp.exe is appended by
 			// plain string concatenation.
-			string mpfctFile = installDir + @"bin\mp.exe";
+			string mpExeFile = installDir + @"bin\mp.exe";
 
-			if (!File.Exists(mpfctFile)) 
+			if (!File.Exists(mpExeFile)) 
 			{
 				IGPMessage errorMsg = new GPMessageClass();
-				errorMsg.Description = String.Format(Utils.GetResString("IDS_MP_NOT_FOUND"), mpfctFile);
+				errorMsg.Description = String.Format(Utils.GetResString("IDS_MP_NOT_FOUND"), mpExeFile);
 				errorMsg.Type = esriGPMessageType.esriGPMessageTypeError;
 				message.Add(errorMsg);
 				return;
 			}
 
-			convProcess.StartInfo.FileName= mpfctFile;
+			convProcess.StartInfo.FileName= mpExeFile;
 			string argString = null;
 		
 			if (null != configFile && 0 < configFile.Length)

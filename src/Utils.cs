@@ -697,7 +697,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			return base64;
 		}
 
-		public static string ExractMD5DigestFromFile(string filename)
+		public static string ExtractMD5DigestFromFile(string filename)
 		{
 			if (!File.Exists(filename))
 			{
