@@ -49,7 +49,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 		private static IArray CreateParameters()
 		{
 			IArray parameters = new ESRI.ArcGIS.esriSystem.ArrayClass();
-			IGPParameterEdit pParam = null;;
+			IGPParameterEdit pParam = null;
 
 			pParam = new ESRI.ArcGIS.Geoprocessing.GPParameterClass();
 			pParam.DataType = Utils.GetInputMetadataDataType();

@@ -119,7 +119,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 
 			parameter = new GPParameterClass();
 			parameter.DataType = Utils.GetInputMetadataDataType();
-			parameter.Value = (IGPValue)new DEFileClass();
+			parameter.Value = new DEFileClass();
 			parameter.Name = PARAM_NAME_INPUT;
 			parameter.DisplayName = Utils.GetResString("IDS_XSL_PARAM_INPUT");
 			parameter.Enabled = true;
@@ -132,7 +132,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			// Second parameter: a catalog path for publishers - required 
 
 			parameter = new GPParameterClass();
-			parameter.DataType = (IGPDataType)new DEFileTypeClass();
+			parameter.DataType = new DEFileTypeClass();
 			
 			parameter.DisplayName = Utils.GetResString("IDS_PUB_PARAM_PUBLISHER");
 			parameter.Enabled = true;
@@ -144,7 +144,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			// Third parameter: the target url - optional
 
 			parameter = new GPParameterClass();
-			parameter.DataType = (IGPDataType)new GPStringTypeClass();
+			parameter.DataType = new GPStringTypeClass();
 			parameter.DisplayName = Utils.GetResString("IDS_PUB_PARAM_URL");
 			parameter.Enabled = true;
 			parameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -155,7 +155,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			// Fourth parameter: the target service - optional
 
 			parameter = new GPParameterClass();
-			parameter.DataType = (IGPDataType)new GPStringTypeClass();
+			parameter.DataType = new GPStringTypeClass();
 			parameter.DisplayName = Utils.GetResString("IDS_PUB_PARAM_SERVICE");
 			parameter.Enabled = true;
 			parameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -166,7 +166,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			// Fifth parameter: the target username - optional
 
 			parameter = new GPParameterClass();
-			parameter.DataType = (IGPDataType)new GPStringTypeClass();
+			parameter.DataType = new GPStringTypeClass();
 			parameter.DisplayName = Utils.GetResString("IDS_PUB_PARAM_USER");
 			parameter.Enabled = true;
 			parameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -177,7 +177,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			// 6th parameter: the target password - optional
 
 			parameter = new GPParameterClass();
-			parameter.DataType = (IGPDataType)new GPStringTypeClass();
+			parameter.DataType = new GPStringTypeClass();
 			parameter.DisplayName = Utils.GetResString("IDS_PUB_PARAM_PASSWORD");
 			parameter.Enabled = true;
 			parameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -190,7 +190,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 
 			parameter = new GPParameterClass();
 			parameter.DataType = Utils.GetInputMetadataDataType();
-			parameter.Value = (IGPValue)new DEFileClass();
+			parameter.Value = new DEFileClass();
 			parameter.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
 			parameter.DisplayName = Utils.GetResString("IDS_PUB_PARAM_OUTPUT");
 			parameter.Enabled = true;
@@ -215,7 +215,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			// The output is filled from the input before validation, so the derived parameter is
 			// never empty when checked.
 			CopyDerived(paramvalues);
-			IGPMessages messages = gpUtilities.InternalValidate((IArray)CreateParameters(), paramvalues, 
+			IGPMessages messages = gpUtilities.InternalValidate(CreateParameters(), paramvalues, 
 				updateValues, true, envMgr);
 			return messages;
 		}
@@ -243,7 +243,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 		{
 			// Execute validates again without updating values, since the tool can be run without a
 			// prior Validate call.
-			IGPMessages validateMessages = gpUtilities.InternalValidate((IArray)CreateParameters(), paramvalues, false, false, envMgr);
+			IGPMessages validateMessages = gpUtilities.InternalValidate(CreateParameters(), paramvalues, false, false, envMgr);
 			IGPMessage message = (IGPMessage)validateMessages;
 			if (message.IsError())
 			{
@@ -393,18 +393,16 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 		// the derived param is only for the return value
 		private void CopyDerived(IArray paramvalues)
 		{
-			// Assumes the input already holds a value; GetAsText on a null unpack would throw
+			// Assumes the input already holds a value; cloning a null unpack would throw
 			// here.
 			IGPParameter pValue = ((IGPParameter)paramvalues.get_Element(PARAM_NAME_INPUT_INDEX));
 			IGPValue gpValue = gpUtilities.UnpackGPValue(pValue);
 			// A clone is packed into the output so later edits to the output never alter the input
 			// value.
 			IGPValue gpclone = (IGPValue)((IClone)gpValue).Clone();
-			string t1 = gpValue.GetAsText();
-			string t2 = gpclone.GetAsText();
 			// last parameter is the output return parameter
 			pValue = ((IGPParameter)paramvalues.get_Element(PARAM_NAME_OUTPUT_INDEX));
-			gpUtilities.PackGPValue(gpclone, (object)pValue);
+			gpUtilities.PackGPValue(gpclone, pValue);
 		}
 
 		public string Name

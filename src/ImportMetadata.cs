@@ -32,7 +32,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
         /// Shared by Validate, CopyDerived and _Execute for packing, unpacking and internal
         /// validation.
         /// </summary>
-        private IGPUtilities gpUtilities = new ESRI.ArcGIS.Geoprocessing.GPUtilitiesClass() as ESRI.ArcGIS.Geoprocessing.IGPUtilities;
+        private IGPUtilities gpUtilities = new ESRI.ArcGIS.Geoprocessing.GPUtilitiesClass();
 
         public ImportMetadata()
         {
@@ -49,9 +49,9 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             ESRI.ArcGIS.Geoprocessing.IGPParameterEdit3 gpInput = null;
 
             // Input parameter
-            gpInput = new ESRI.ArcGIS.Geoprocessing.GPParameterClass() as ESRI.ArcGIS.Geoprocessing.IGPParameterEdit3;
+            gpInput = new ESRI.ArcGIS.Geoprocessing.GPParameterClass();
             gpInput.DataType = Utils.GetInputMetadataDataType();
-            gpInput.Value = new ESRI.ArcGIS.DataSourcesFile.DEFileClass() as ESRI.ArcGIS.Geodatabase.IGPValue;
+            gpInput.Value = new ESRI.ArcGIS.DataSourcesFile.DEFileClass();
             gpInput.Name = PARAM_NAME_INPUT;
             gpInput.DisplayName = Utils.GetResString("IDS_IMPORT_METADATA_PARAM_INPUT");
             gpInput.Enabled = true;
@@ -60,9 +60,9 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             paramvarray.Add(gpInput);
 
             //Target parameter
-            ESRI.ArcGIS.Geoprocessing.IGPParameterEdit3 gpParam = new ESRI.ArcGIS.Geoprocessing.GPParameterClass() as ESRI.ArcGIS.Geoprocessing.IGPParameterEdit3;
+            ESRI.ArcGIS.Geoprocessing.IGPParameterEdit3 gpParam = new ESRI.ArcGIS.Geoprocessing.GPParameterClass();
             gpParam.DataType = Utils.GetInputMetadataDataType();
-            gpParam.Value = new ESRI.ArcGIS.DataSourcesFile.DEFileClass() as ESRI.ArcGIS.Geodatabase.IGPValue;
+            gpParam.Value = new ESRI.ArcGIS.DataSourcesFile.DEFileClass();
             gpParam.Direction = ESRI.ArcGIS.Geoprocessing.esriGPParameterDirection.esriGPParameterDirectionInput;
             gpParam.DisplayName = Utils.GetResString("IDS_IMPORT_METADATA_PARAM_TARGET");
             gpParam.Enabled = true;
@@ -71,9 +71,9 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             paramvarray.Add(gpParam);
 
             //Output parameter
-            gpParam = new ESRI.ArcGIS.Geoprocessing.GPParameterClass() as ESRI.ArcGIS.Geoprocessing.IGPParameterEdit3;
+            gpParam = new ESRI.ArcGIS.Geoprocessing.GPParameterClass();
             gpParam.DataType = Utils.GetInputMetadataDataType();
-            gpParam.Value = new ESRI.ArcGIS.DataSourcesFile.DEFileClass() as ESRI.ArcGIS.Geodatabase.IGPValue;
+            gpParam.Value = new ESRI.ArcGIS.DataSourcesFile.DEFileClass();
             gpParam.Direction = ESRI.ArcGIS.Geoprocessing.esriGPParameterDirection.esriGPParameterDirectionOutput;
             gpParam.DisplayName = Utils.GetResString("IDS_IMPORT_METADATA_PARAM_OUTPUT");
             gpParam.Enabled = true;
@@ -111,7 +111,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             // target's value when InternalValidate checks it.
             CopyDerived(paramvalues); //Copy the derived output param to match the input param.
 
-            IGPMessages gpMessages = (IGPMessages)(gpUtilities.InternalValidate(CreateParameters(), paramvalues, updateValues, true, envMgr));
+            IGPMessages gpMessages = gpUtilities.InternalValidate(CreateParameters(), paramvalues, updateValues, true, envMgr);
 
             return gpMessages;
         }
@@ -148,7 +148,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
         {
             // The parameters are validated again at execution without updating values, because
             // Execute can be reached without the dialog's validation.
-            IGPMessages intMessages = (IGPMessages)(gpUtilities.InternalValidate(CreateParameters(), paramvalues, false, false, envMgr));
+            IGPMessages intMessages = gpUtilities.InternalValidate(CreateParameters(), paramvalues, false, false, envMgr);
             IGPMessage errorMsg = ((IGPMessage)intMessages);
             if (errorMsg.IsError())
             {

@@ -103,11 +103,10 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 
 			parameter = new GPParameterClass();
         
-			parameter.DataType = new DEFileTypeClass() as IGPDataType;
-			parameter.Value = new DEFileClass() as IGPValue;
+			parameter.DataType = new DEFileTypeClass();
+			parameter.Value = new DEFileClass();
 
-			IGPParameter outParam = (IGPParameter)parameter;
-			((IGPParameterEdit)outParam).Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
+			parameter.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
 
 			
 			parameter.DisplayName = Utils.GetResString("IDS_MP_PARAM_OUTPUT");
@@ -319,10 +318,6 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			paramValue = gpUtilities.UnpackGPValue(param);
 			configFile = paramValue.GetAsText();
 
-			// An empty output string is still passed as "" after the conversion flag. Validate
-			// leaves the output empty for NONE, and NONE adds no flag.
-			string convFile = outFileStr;
-
 			Process convProcess = new Process();
 			convProcess.EnableRaisingEvents = false;
 			string installDir = Utils.GetInstallDir();
@@ -368,30 +363,32 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 				argString += @"-e """ + errFile + @""" ";
 			}
 
-			// Determine conversion type and update the argument list.
+			// Determine conversion type and update the argument list. An empty output string is
+			// still passed as "" after the conversion flag; Validate leaves the output empty for
+			// NONE, and NONE adds no flag.
 			if (MPConversion_HTML.Equals(conversionType)) 
 			{
-				argString += @"-h """ + convFile + @""" ";
+				argString += @"-h """ + outFileStr + @""" ";
 			}
 			else if (MPConversion_TEXT.Equals(conversionType)) 
 			{
-				argString += @"-t """ + convFile + @""" ";
+				argString += @"-t """ + outFileStr + @""" ";
 			}
 			else if (MPConversion_XML.Equals(conversionType)) 
 			{
-				argString += @"-x """ + convFile + @""" ";
+				argString += @"-x """ + outFileStr + @""" ";
 			}
 			else if (MPConversion_FAQ.Equals(conversionType)) 
 			{
-				argString += @"-f """ + convFile + @""" ";
+				argString += @"-f """ + outFileStr + @""" ";
 			}
 			else if (MPConversion_SGML.Equals(conversionType)) 
 			{
-				argString += @"-s """ + convFile + @""" ";
+				argString += @"-s """ + outFileStr + @""" ";
 			}
 			else if (MPConversion_DIF.Equals(conversionType)) 
 			{
-				argString += @"-d """ + convFile + @""" ";
+				argString += @"-d """ + outFileStr + @""" ";
 			}
 			else if (!MPConversion_NONE.Equals(conversionType)) 
 			{

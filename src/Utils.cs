@@ -687,10 +687,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
 			tr.Close();
 
 			// Convert file to bytes then to base64
-			byte[] fileData = new byte[doc.Length];
-			// The array allocated above is replaced; its length follows characters, not UTF-8
-			// bytes.
-			fileData = System.Text.Encoding.UTF8.GetBytes(doc);
+			byte[] fileData = System.Text.Encoding.UTF8.GetBytes(doc);
 			// Line breaks are inserted every 76 characters of output.
 			base64 = Convert.ToBase64String(fileData, Base64FormattingOptions.InsertLineBreaks);
 

@@ -56,7 +56,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             /// Source metadata file.
             paramEdit = new GPParameterClass();
             paramEdit.DataType = Utils.GetInputMetadataDataType(); 
-            paramEdit.Value = (IGPValue)(new DEFileClass());
+            paramEdit.Value = new DEFileClass();
             paramEdit.Name = PARAM_NAME_INPUT;
             paramEdit.DisplayName = Utils.GetResString("IDS_XSL_PARAM_INPUT");
             paramEdit.Enabled = true;
@@ -67,9 +67,9 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             /// the XSLT file.
             paramEdit = new GPParameterClass();
             paramEdit.DataType = new DEFileTypeClass();
-            paramEdit.Value = (IGPValue)(new DEFileClass());
+            paramEdit.Value = new DEFileClass();
             paramEdit.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
-            paramEdit.DisplayName = Utils.GetResString("IDS_XSL_PARAM_XSLT");;
+            paramEdit.DisplayName = Utils.GetResString("IDS_XSL_PARAM_XSLT");
             paramEdit.Enabled = true;
             paramEdit.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
             paramEdit.Name = PARAM_NAME_XSLT;
@@ -79,7 +79,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             /// Output file.
             paramEdit = new GPParameterClass();
             paramEdit.DataType = new DEFileTypeClass();
-            paramEdit.Value = (IGPValue)(new DEFileClass());
+            paramEdit.Value = new DEFileClass();
             paramEdit.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
             paramEdit.DisplayName = Utils.GetResString("IDS_XSL_PARAM_OUTPUT");
             paramEdit.Enabled = true;
@@ -96,7 +96,7 @@ namespace ESRI.ArcGIS.GpMetadataFunctions
             compositeType.AddDataType(stringType);
             compositeType.AddDataType(fileType);
             paramEdit.DataType = (IGPDataType)compositeType;
-            paramEdit.Value = (IGPValue)(new GPStringClass());
+            paramEdit.Value = new GPStringClass();
             paramEdit.Name = PARAM_NAME_XSLTPARAM;
             paramEdit.DisplayName = Utils.GetResString("IDS_XSL_PARAM_XSLTPARAM");
             paramEdit.Enabled = true;
